@@ -1,0 +1,20 @@
+using System;
+using System.Runtime.Serialization;
+using ValteMex.Orion.Pollers.Framework.ICMP;
+using ValteMex.Orion.Pollers.Framework.SNMP;
+using ValteMex.Orion.Pollers.Framework.WMI;
+
+namespace ValteMex.Orion.Pollers.Framework
+{
+    [Serializable]
+    [DataContract(Namespace = "http://schemas.valtemex.com/2008/Orion", Name = "GlobalSettingsBase")]
+    [KnownType(typeof(SnmpGlobalSettings))]
+    [KnownType(typeof(WmiGlobalSettings))]
+    [KnownType(typeof(IcmpGlobalSettings))]
+    public abstract class GlobalSettingsBase
+    {
+        protected GlobalSettingsBase()
+        {
+        }
+    }
+}
