@@ -107,7 +107,11 @@ namespace ValteMex.Orion.Pollers.Framework
 			if (string.IsNullOrEmpty(typeIdentifier))
 				throw new ArgumentNullException("typeIdentifier");
 
-			return TypeProvider.LookupType(typeIdentifier);
+			var type = TypeProvider.LookupType(typeIdentifier);
+			if (type == null)
+				throw new KeyNotFoundException(string.Format("Unable to find type {0}", typeIdentifier));
+
+			return type;
 		}
 
 		/// <summary>

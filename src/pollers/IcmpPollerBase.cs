@@ -1,7 +1,6 @@
 using System;
 using System.Net;
 
-using ValteMex.Common.Diagnostics.PerformanceCounters;
 using ValteMex.Logging;
 using ValteMex.Net.ICMP;
 
@@ -80,7 +79,7 @@ namespace ValteMex.Orion.Pollers.Framework.ICMP
         protected void LogPoll()
         {
             if (log.IsDebugEnabled)
-                log.DebugFormat("DoPoll PollerType:{0} on IP:{1}, Port:{2}", Description.PollerType, Settings.TargetIP);
+                log.DebugFormat("DoPoll PollerType:{0} on IP:{1}", Description.PollerType, Settings.TargetIP);
         }
 
         #region Wrapped IcmpHelper Calls

@@ -1,10 +1,7 @@
 using ValteMex.Logging;
 using ValteMex.Orion.Core.SharedCredentials;
 using ValteMex.Orion.Core.SharedCredentials.Credentials;
-using ValteMex.Orion.Core.SharedCredentials.Credentials.Enumerations;
-using ValteMex.Orion.Common.Diagnostics.PerformanceCounters;
 using ValteMex.Orion.Common;
-using ValteMex.Orion.Core.Common.Inventory;
 using ValteMex.Orion.Pollers.Framework;
 
 namespace ValteMex.Orion.Pollers.Framework

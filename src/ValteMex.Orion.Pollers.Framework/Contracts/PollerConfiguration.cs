@@ -3,10 +3,7 @@ using System.Xml.Serialization;
 using System.Runtime.Serialization;
 using ValteMex.Logging;
 using ValteMex.Orion.Common;
-using ValteMex.Orion.Core.Models.Pollers;
 using ValteMex.Orion.Core.Common.Models;
-using ValteMex.Orion.Core.Common.Filters;
-using ValteMex.Orion.Core.Common.Models.SNMP;
 
 namespace ValteMex.Orion.Pollers.Framework
 {

@@ -66,5 +66,20 @@ namespace ValteMex.Orion.Pollers.Framework
             }
             return settings;
         }
+
+        public static TCredentials ValidateCredentials<TCredentials>(Credential credentials) where TCredentials : Credential
+        {
+            if (credentials == null)
+            {
+                throw new ArgumentNullException("credentials");
+            }
+            var result = credentials as TCredentials;
+            if (result == null)
+            {
+                throw new InvalidCastException(string.Format("Not supported credentials type {0} detected (requires {1})",
+                                                    credentials.GetType().FullName, typeof(TCredentials).FullName));
+            }
+            return result;
+        }
     }
 }

@@ -1,7 +1,6 @@
 using System;
 using System.Xml.Serialization;
 using System.Runtime.Serialization;
-using ValteMex.Orion.Core.Common.Inventory;
 
 namespace ValteMex.Orion.Pollers.Framework
 {

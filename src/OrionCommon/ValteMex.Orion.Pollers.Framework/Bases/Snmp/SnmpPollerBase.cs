@@ -5,11 +5,7 @@ using ValteMex.Logging;
 using ValteMex.Net.SNMP;
 using ValteMex.Orion.Core.SharedCredentials;
 using ValteMex.Orion.Core.SharedCredentials.Credentials;
-using ValteMex.Orion.Common.Diagnostics.PerformanceCounters;
 using ValteMex.Orion.Common;
-using ValteMex.Orion.Core.Models.Pollers;
-using ValteMex.Orion.Core.Common.Providers;
-using ValteMex.Orion.Core.Common.Models.SNMP;
 using ValteMex.Orion.Core.Common.Models;
 using ValteMex.Orion.Core.Models.Credentials;
 

@@ -4,11 +4,8 @@ using ValteMex.Logging;
 using ValteMex.Net.WMI;
 using ValteMex.Orion.Core.SharedCredentials;
 using ValteMex.Orion.Core.SharedCredentials.Credentials;
-using ValteMex.Orion.Core.SharedCredentials.Credentials.Enumerations;
 using ValteMex.Net.ICMP;
-using ValteMex.Orion.Common.Diagnostics.PerformanceCounters;
 using ValteMex.Orion.Common;
-using ValteMex.Orion.Core.Common.Inventory;
 using ValteMex.Orion.Pollers.Framework;
 
 namespace ValteMex.Orion.Pollers.Framework.WMI
