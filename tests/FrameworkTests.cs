@@ -34,7 +34,6 @@ namespace ValteMex.Orion.Pollers.Framework.Tests
 			var factory = PollerFactory.GetInstance();
 
 			Assert.Throws<KeyNotFoundException>(() => factory.CreatePoller("N.Unknown.SNMP.Test"));
-			Assert.Throws<KeyNotFoundException>(() => factory.GetPollerTypeByName("N.Unknown.SNMP.Test"));
 		}
 
 		[Fact]

@@ -107,11 +107,7 @@ namespace ValteMex.Orion.Pollers.Framework
 			if (string.IsNullOrEmpty(typeIdentifier))
 				throw new ArgumentNullException("typeIdentifier");
 
-			var type = TypeProvider.LookupType(typeIdentifier);
-			if (type == null)
-				throw new KeyNotFoundException(string.Format("Unable to find type {0}", typeIdentifier));
-
-			return type;
+			return TypeProvider.LookupType(typeIdentifier);
 		}
 
 		/// <summary>
