@@ -165,6 +165,7 @@ namespace ValteMex.Orion.Pollers.Framework.Tests
 
 			Assert.Equal(settings.TargetIP, copy.TargetIP);
 			Assert.Equal(16161, copy.AgentPort);
+			Assert.Equal(0, copy.InterQueryDelayMs);
 			Assert.Equal(IPAddress.Loopback, moved.TargetIP);
 			Assert.Equal(SNMPVersion.SNMP3, moved.ProtocolVersion);
 			Assert.Equal(IPAddress.Loopback, clone.TargetIP);

@@ -59,7 +59,7 @@ namespace ValteMex.Orion.Pollers.Framework.SNMP
 		}
 
 		//For backward compatibility set it to 0 to stop using the value
-		[OnDeserializing]
+		[OnDeserialized]
 		public void OnDeserializing(StreamingContext context)
 		{
 			InterQueryDelayMs = 0;
