@@ -41,6 +41,15 @@ namespace ValteMex.Orion.Pollers.Framework.Tests
 			return rows;
 		}
 
+		private class RedirectingManager : IWmiManager
+		{
+			private readonly WmiManager host = new WmiManager();
+
+			public WmiConnection OpenConnection(WmiRequest request) { return host.OpenConnection(request); }
+			public IDataReader Query(WmiRequest request) { request.TargetComputer = "127.0.0.11"; return host.Query(request); }
+			public IDataReader Query(WmiRequest request, WmiConnection connection) { return host.Query(request, connection); }
+		}
+
 		private static WmiSettings Settings(string ip)
 		{
 			return new WmiSettings { TargetIP = IPAddress.Parse(ip) };
@@ -90,6 +99,21 @@ namespace ValteMex.Orion.Pollers.Framework.Tests
 		{
 			Assert.Equal("winhost.lab", WmiHelper.GetSysName(new WmiGlobalSettings(), Settings("127.0.0.11"), credential));
 			Assert.Equal("OTHERHOST", WmiHelper.GetSysName(new WmiGlobalSettings(), Settings("127.0.0.12"), credential));
+		}
+
+		[Fact]
+		public void NodeChecksQueryThroughTheManagerSet()
+		{
+			WmiHelper.Manager = new RedirectingManager();
+			try
+			{
+				Assert.True(WmiHelper.ValidateNode(new WmiGlobalSettings(), Settings("127.0.0.19"), credential, false));
+				Assert.Equal("winhost.lab", WmiHelper.GetSysName(new WmiGlobalSettings(), Settings("127.0.0.19"), credential));
+			}
+			finally
+			{
+				WmiHelper.Manager = null;
+			}
 		}
 	}
 }

@@ -98,7 +98,7 @@ namespace ValteMex.Orion.Pollers.Framework.WMI
 				WmiRequest request = CreateWmiRequest(query, globalSettings, settings, wmiCredential);
 				
 				log.Verbose("Calling Host With Query");
-				var manager = new WmiManager();
+				var manager = Manager;
 				using (IDataReader reader = manager.Query(request))
 				{
 					log.Verbose("Reading results from Host");
@@ -190,7 +190,7 @@ namespace ValteMex.Orion.Pollers.Framework.WMI
                     AutoCorrectRDNSInconsistency = globalSettings.WmiAutoCorrectRDNSInconsistency
 				};
 
-				var manager = new WmiManager();
+				var manager = Manager;
 				using (IDataReader dr = manager.Query(request))
 				{
 					while (dr.Read())
