@@ -29,7 +29,7 @@ namespace ValteMex.Orion.Pollers.Framework
         private const string CounterAvgIcmpPollerDurationBase = "AvgIcmpPollerDurationBase";
 
         private static PollerBasicPerfCounters _instance =
-                _instance = new PollerBasicPerfCounters();
+                new PollerBasicPerfCounters();
 
         private readonly Log log = new Log();
         private PerformanceCountersMultiProcess aggregate;

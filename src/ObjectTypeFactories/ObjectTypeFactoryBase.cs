@@ -25,17 +25,7 @@ namespace ValteMex.Orion.Pollers.Framework
 				lock (_instanceLock)
 				{
 					if (_instance == null)
-						//implicit casting doesn't happen here
-						//thus explicit cast is needed
-						//despite of generic constraint
-						//and compiler claims its correct
-						if (default(TFactoryType) != null)
-						{
-							TFactoryType object1 = default(TFactoryType);
-							_instance = (IObjectTypeFactory)object1;
-						}
-						else
-						_instance = (IObjectTypeFactory)new TFactoryType();
+						_instance = new TFactoryType();
 				}
 			}
 

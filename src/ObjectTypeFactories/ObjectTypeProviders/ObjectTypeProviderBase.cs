@@ -55,8 +55,7 @@ namespace ValteMex.Orion.Pollers.Framework
 
 				var loadedTypes = new List<Type>();
 
-				var TypesLength = ex.Types.Length;
-				for (int i = 0; i < TypesLength; i++)
+				for (int i = 0; i < ex.Types.Length; i++)
 				{
 					if (ex.Types[i] != null)
 						loadedTypes.Add(ex.Types[i]);
