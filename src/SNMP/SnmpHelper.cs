@@ -79,7 +79,7 @@ namespace ValteMex.Orion.Pollers.Framework.SNMP
 			request.TargetPort = settings.AgentPort;
 			request.Timeout = TimeSpan.FromMilliseconds(global.RequestTimeout);
 			request.Retries = global.RequestRetries;
-			request.IP = (IPAddress)settings.TargetIP;
+			request.IP = settings.TargetIP;
 			return request;
 		}
 
@@ -542,11 +542,10 @@ namespace ValteMex.Orion.Pollers.Framework.SNMP
 			//find the biggest dictionary
 			for (int i = 0; i < oids.Length; i++)
 			{
-				int tmp = oids[i].Count;
-				if (tmp > maxRecords)
+				if (oids[i].Count > maxRecords)
 				{
 					maxRecordsDictIndex = i;
-					maxRecords = tmp;
+					maxRecords = oids[i].Count;
 				}
 			}
 
